@@ -34,6 +34,7 @@ namespace Plugin.App.Services
             new GuestScreenConfig
             {
                 PluginEnabled = true,
+                UiConstants = new UiConstants { GreetingText = "Добро пожаловать" },
                 WebViewSettings = new WebViewSettings
                 {
                     HtmlTemplate = null,
