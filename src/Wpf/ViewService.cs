@@ -30,7 +30,7 @@ namespace Plugin.App.Wpf
                 try
                 {
                     viewModel = new GuestScreenViewModel();
-                    new GuestScreenWindow(viewModel, _configurationService.Get().WebViewSettings.HtmlTemplate).Show();
+                    ShowWindow(viewModel);
                 }
                 catch (Exception e)
                 {
@@ -54,6 +54,12 @@ namespace Plugin.App.Wpf
             error?.Throw();
 
             return viewModel;
+        }
+
+        // окно создается в отдельном методе: без WPF (под Mono) его ошибка загрузки попадает в catch выше
+        private void ShowWindow(GuestScreenViewModel viewModel)
+        {
+            new GuestScreenWindow(viewModel, _configurationService.Get().WebViewSettings.HtmlTemplate).Show();
         }
     }
 }
