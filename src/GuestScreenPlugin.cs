@@ -32,8 +32,8 @@ namespace Plugin.App
             new ExampleResourceService(configurationService);
             var worker = new SecondScreenDisplayWorker(configurationService, new ViewService(configurationService), logger);
 
-            // каждое изменение контекста уходит на гостевой фронт
             _disposables.Add(worker);
+            // каждое изменение контекста уходит на гостевой фронт
             _disposables.Add(contextService.ContextChanged.Subscribe(_ => contextService.SendContext(deviceService.TryGetDeviceGuid(), constants.ComponentKey)));
             _disposables.Add(contextService);
             _disposables.Add(logger);
