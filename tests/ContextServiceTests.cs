@@ -72,6 +72,11 @@ namespace Plugin.App.Tests
             _loyalty.ReportLoyalty(_order.Id, new LoyaltyData { ExceptedDiscount = 25 });
             Assert.Equal(25, _service.GuestScreenContext.Order.Loyalty.ExceptedDiscount);
             Assert.Equal(3, _sent.Count);
+
+            // плагин лояльности не сообщил данных: контекст все равно отправляется
+            _loyalty.ReportLoyalty(_order.Id, null);
+            Open();
+            Assert.Equal(4, _sent.Count);
         }
 
         [Fact]
@@ -99,8 +104,14 @@ namespace Plugin.App.Tests
 
             Open();
             Assert.True(_service.GuestScreenContext.OrderOpened);
-            Assert.Null(Open(new DeliveryOrder()));
+            Assert.Null(Open(new DeliveryOrder(), true));
             Assert.Equal("Добро пожаловать!", _service.GuestScreenContext.GreetingText);
+
+            // контекст очищен на экране оплаты, а ошибка подписчика только попадает в лог
+            Open();
+            _service.ContextChanged.Subscribe(context => throw new InvalidOperationException());
+            _host.ShowScreen(new MainScreen());
+            Assert.Null(_service.GuestScreenContext.Order);
         }
 
         [Fact]

@@ -91,7 +91,7 @@ namespace Plugin.App.Services
 
             _logger.Debug("Current Screen: {0}", currentScreen);
 
-            if (GuestScreenContext.CurrentIikoScreen == nameof(IOrderPayScreen).Substring(1) &&
+            if (GuestScreenContext.CurrentIikoScreen == nameof(IOrderPayScreen).Substring(1) && GuestScreenContext.Order != null &&
                 (!(screen is IScreenWithOrder paymentScreen) || paymentScreen.Order.Id != GuestScreenContext.Order.Id))
             {
                 WaitOrderClosing();
@@ -233,7 +233,7 @@ namespace Plugin.App.Services
                     // чтобы учесть действие программы лояльности, когда ждем заранее неизвестного применения скидки:
                     // (после проведения чеки плагин лояльности может применить скидку, но она еще не будет отражена в заказе)
                     if (GuestScreenContext.CurrentIikoScreen != nameof(IOrderPayScreen).Substring(1) &&
-                        GuestScreenContext.Order?.Loyalty?.ExceptedDiscount != 0)
+                        (GuestScreenContext.Order?.Loyalty?.ExceptedDiscount ?? 0) != 0)
                     {
                         GuestScreenContext.Order.DiscountAmount += GuestScreenContext.Order.Loyalty.ExceptedDiscount;
                     }
@@ -244,7 +244,7 @@ namespace Plugin.App.Services
             catch (Exception e)
             {
                 _logger.WithoutSentry().Error(e, "При получении контекста для заказа {Num}:{Id} произошла ошибка: {ErMsg}",
-                    order.Number, order.Id, e.Message);
+                    order?.Number, order?.Id, e.Message);
             }
             finally
             {
