@@ -104,7 +104,7 @@ namespace Plugin.App.Tests
 
             Open();
             Assert.True(_service.GuestScreenContext.OrderOpened);
-            Assert.Null(Open(new DeliveryOrder(), true));
+            Assert.Null(Open(new DeliveryOrder(), pay: true));
             Assert.Equal("Добро пожаловать!", _service.GuestScreenContext.GreetingText);
 
             // контекст очищен на экране оплаты, а ошибка подписчика только попадает в лог
