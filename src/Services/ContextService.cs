@@ -144,7 +144,7 @@ namespace Plugin.App.Services
 
         private void WaitOrderClosing()
         {
-            for (var i = 0; i < (int)OrderClosingWaitingTimeSec * 1000 / 250; i++)
+            for (var i = 0; i < OrderClosingWaitingTimeSec * 1000 / 250; i++)
             {
                 if (GuestScreenContext.Order.Status == OrderStatus.Closed)
                 {
