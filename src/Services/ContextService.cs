@@ -149,12 +149,12 @@ namespace Plugin.App.Services
                 if (GuestScreenContext.Order.Status == OrderStatus.Closed)
                 {
                     // нужно, чтобы отобразился экран с суммой заказа
-                    System.Threading.Thread.Sleep(2000);
+                    Thread.Sleep(2000);
 
                     return;
                 }
 
-                System.Threading.Thread.Sleep(250);
+                Thread.Sleep(250);
             }
         }
 
