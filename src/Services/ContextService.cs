@@ -315,13 +315,7 @@ namespace Plugin.App.Services
                 return null;
             }
 
-            var client = _operationService.TryGetClientById(customerId);
-            if (client == null)
-            {
-                return null;
-            }
-
-            return client;
+            return _operationService.TryGetClientById(customerId);
         }
 
         private List<OrderItem> GetItemsFromOrder(IOrder order)
