@@ -116,10 +116,10 @@ namespace Plugin.App.Services
                         ChangeContext(screenWithOrder.Order);
 
                         _orderSubscription = _notificationService.OrderChanged
-                                                                 .Select(args => (object)args.Entity)
-                                                                 .Where(o => ((IOrder)o).Id.Equals(screenWithOrder.Order.Id))
+                                                                 .Select(args => args.Entity)
+                                                                 .Where(o => o.Id.Equals(screenWithOrder.Order.Id))
                                                                  .Throttle(_orderChangedThrottleValue)
-                                                                 .Merge(_loyaltyService.LoyaltyChanged.Select(data => (object)data))
+                                                                 .Merge<object>(_loyaltyService.LoyaltyChanged)
                                                                  .Subscribe(evt =>
                                                                  {
                                                                      if (evt is IOrder order)
